@@ -79,7 +79,7 @@ namespace SELRALIO
         {
             DateTime data = new DateTime();
             if (!escreveBytesRecebidos) return;
-            bytesRecebidos2BR.Write(bufferRecebido);
+            bytesRecebidos2BR.Write(bufferRecebido, index, num);
             try
             {
                 Int16 val;

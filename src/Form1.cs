@@ -40,6 +40,18 @@ namespace SELRALIO
         // StopWatch para transferências USB
         public Stopwatch stopwatch;
 
+        // Equipamentos, na ordem dos itens de EquipComboBox
+        public enum listaEquipamentos
+        {
+            HG371 = 0,
+            PRIVARIA7000_Avulso = 1,
+            HP7100_Avulso = 2,
+            GBT7200_Avulso = 3,
+            LCT7300_Avulso = 4,
+            HG371_Leitura = 5,
+            HG371_Download = 6
+        }
+
         // Construtor
         public Form1()
         {
@@ -62,6 +74,7 @@ namespace SELRALIO
             usb.deviceAddedEvent = usbDeviceConectado;
             usb.deviceRemovedEvent = usbDeviceDesconectado;
 
+            Directory.CreateDirectory("resultados");
             carregaConfig();
             Debug.abrirLog();
         }
@@ -435,7 +448,7 @@ namespace SELRALIO
             {
 
                 // Verifica se o HG assinalou o fim de uma transmissão
-                if (posBufferRecebido >= 83   )
+                if (posBufferRecebido >= (serialConectada ? 83 : 192))
                 {
                     stopwatch.Reset();
 

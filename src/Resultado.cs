@@ -449,6 +449,14 @@ namespace SELRALIO
                 gb_medidas_resultado[i] = ((byte)buffer[ponteiro++] == 1);
                 gb_medidas_resultado_motivo[i] = "R>Rmax";
             }
+            extraiDeBufferTF(buffer, ponteiro);
+        }
+
+        /// <summary>
+        /// TF block of v1.04 and of the HGI7000 family, 11 bytes from ponteiro.
+        /// </summary>
+        void extraiDeBufferTF(byte[] buffer, int ponteiro)
+        {
             tf_habilitado = (buffer[ponteiro++] == 1);
             tf_v = buffer[ponteiro++];
             tf_v += (UInt16)(buffer[ponteiro++] << 8);
@@ -473,6 +481,116 @@ namespace SELRALIO
             tf_fp /= 100;
 
             tf_result = (buffer[ponteiro++] == 1);
+        }
+
+        /// <summary>
+        /// HGI7000, HP7100, GBT7200 and LCT7300 layout, 512 bytes. Memory slot at 5, counts at 6-9
+        /// (GB, HP, LC, IR), orders at 10-13 (same sequence), final result at 14, date and time at
+        /// 15-20, id 20 bytes at 21 and description 20 bytes at 41. From 61 come the HP, GB, LC and
+        /// IR blocks with all their steps, then the TF block. Each step passes when its result
+        /// code is _APROVADO; the other codes give the failure reason.
+        /// </summary>
+        public void extraiDeBufferHGI7000(byte[] buffer)
+        {
+            int ponteiro = 0;
+
+            pos_memoria_ensaio = buffer[5];
+            gb_quant_medidas = buffer[6];
+            hp_quant_medidas = buffer[7];
+            lc_quant_medidas = buffer[8];
+            ir_quant_medidas = buffer[9];
+            gb_ordem = buffer[10];
+            hp_ordem = buffer[11];
+            lc_ordem = buffer[12];
+            ir_ordem = buffer[13];
+            resultado_final = (buffer[14] == 1);
+            dia = buffer[15];
+            mes = buffer[16];
+            ano = buffer[17];
+            hora = buffer[18];
+            minuto = buffer[19];
+            segundo = buffer[20];
+            char[] temp_c;
+            temp_c = new char[20];
+            Array.Copy(buffer, 21, temp_c, 0, 20);
+            id = (new string(temp_c));
+            temp_c = new char[20];
+            Array.Copy(buffer, 41, temp_c, 0, 20);
+            descricao = (new string(temp_c));
+            ponteiro = 61;
+            for (int i = 0; i < HP_MEDIDAS_POR_ENSAIO_PRIVARIA7000; i++)
+            {
+                hp_medidas_tensao[i] = buffer[ponteiro++];
+                hp_medidas_tensao[i] += (UInt16)(buffer[ponteiro++] << 8);
+            }
+            for (int i = 0; i < HP_MEDIDAS_POR_ENSAIO_PRIVARIA7000; i++)
+            {
+                hp_medidas_corrente[i] = buffer[ponteiro++];
+                hp_medidas_corrente[i] += (UInt16)(buffer[ponteiro++] << 8);
+                hp_medidas_corrente[i] = hp_medidas_corrente[i] / 10.0;
+            }
+            for (int i = 0; i < HP_MEDIDAS_POR_ENSAIO_PRIVARIA7000; i++)
+            {
+                hp_medidas_resultado[i] = (buffer[ponteiro] == PRIVARIA7000_HP_RESULT_APROVADO);
+                if (buffer[ponteiro] == PRIVARIA7000_HP_RESULT_REPROVADO_IMAX) hp_medidas_resultado_motivo[i] = "I>Imax";
+                if (buffer[ponteiro] == PRIVARIA7000_HP_RESULT_REPROVADO_IMIN) hp_medidas_resultado_motivo[i] = "I<Imin";
+                ponteiro++;
+            }
+            for (int i = 0; i < GB_MEDIDAS_POR_ENSAIO_PRIVARIA7000; i++)
+            {
+                gb_medidas_corrente[i] = buffer[ponteiro++];
+                gb_medidas_corrente[i] += (UInt16)(buffer[ponteiro++] << 8);
+                gb_medidas_corrente[i] = gb_medidas_corrente[i] / 10.0;
+            }
+            for (int i = 0; i < GB_MEDIDAS_POR_ENSAIO_PRIVARIA7000; i++)
+            {
+                gb_medidas_resistencia[i] = buffer[ponteiro++];
+                gb_medidas_resistencia[i] += (UInt16)(buffer[ponteiro++] << 8);
+            }
+            for (int i = 0; i < GB_MEDIDAS_POR_ENSAIO_PRIVARIA7000; i++)
+            {
+                gb_medidas_resultado[i] = (buffer[ponteiro] == PRIVARIA7000_GB_RESULT_APROVADO);
+                if (buffer[ponteiro] == PRIVARIA7000_GB_RESULT_REPROVADO_RMAX) gb_medidas_resultado_motivo[i] = "R>Rmax";
+                if (buffer[ponteiro] == PRIVARIA7000_GB_RESULT_REPROVADO_RMIN) gb_medidas_resultado_motivo[i] = "R<Rmin";
+                ponteiro++;
+            }
+            lc_valim = buffer[ponteiro++];
+            lc_valim += (UInt16)(buffer[ponteiro++] << 8);
+            for (int i = 0; i < LC_MEDIDAS_POR_ENSAIO_PRIVARIA7000; i++)
+            {
+                lc_medidas_ca[i] = buffer[ponteiro++];
+                lc_medidas_ca[i] += (UInt16)(buffer[ponteiro++] << 8);
+            }
+            for (int i = 0; i < LC_MEDIDAS_POR_ENSAIO_PRIVARIA7000; i++)
+            {
+                lc_medidas_cc[i] = buffer[ponteiro++];
+                lc_medidas_cc[i] += (UInt16)(buffer[ponteiro++] << 8);
+            }
+            for (int i = 0; i < LC_MEDIDAS_POR_ENSAIO_PRIVARIA7000; i++)
+            {
+                lc_medidas_resultado[i] = (buffer[ponteiro] == PRIVARIA7000_LC_RESULT_APROVADO);
+                if (buffer[ponteiro] == PRIVARIA7000_LC_RESULT_REPROVADO_IMAX) lc_medidas_resultado_motivo[i] = "I>Imax";
+                if (buffer[ponteiro] == PRIVARIA7000_LC_RESULT_REPROVADO_IMIN) lc_medidas_resultado_motivo[i] = "I<Imin";
+                ponteiro++;
+            }
+            for (int i = 0; i < IR_MEDIDAS_POR_ENSAIO_PRIVARIA7000; i++)
+            {
+                ir_medidas_tensao[i] = buffer[ponteiro++];
+                ir_medidas_tensao[i] += (UInt16)(buffer[ponteiro++] << 8);
+            }
+            for (int i = 0; i < IR_MEDIDAS_POR_ENSAIO_PRIVARIA7000; i++)
+            {
+                ir_medidas_resistencia[i] = buffer[ponteiro++];
+                ir_medidas_resistencia[i] += (UInt16)(buffer[ponteiro++] << 8);
+            }
+            for (int i = 0; i < IR_MEDIDAS_POR_ENSAIO_PRIVARIA7000; i++)
+            {
+                ir_medidas_resultado[i] = (buffer[ponteiro] == PRIVARIA7000_IR_RESULT_APROVADO);
+                if (buffer[ponteiro] == PRIVARIA7000_IR_RESULT_REPROVADO_RMAX) ir_medidas_resultado_motivo[i] = "R>Rmax";
+                if (buffer[ponteiro] == PRIVARIA7000_IR_RESULT_REPROVADO_RMIN) ir_medidas_resultado_motivo[i] = "R<Rmin";
+                ponteiro++;
+            }
+            extraiDeBufferTF(buffer, ponteiro);
         }
 
         /// <summary>
@@ -528,8 +646,8 @@ namespace SELRALIO
 
                 // Each block is printed at the position given by its *_ordem value, from 1 to 4. A
                 // block with order 0 or above 4 is omitted. Two blocks with the same order both
-                // print, in HP, GB, LC, IR sequence. LC and IR orders are not set by the decoders
-                // shown, so they stay 0 unless set elsewhere.
+                // print, in HP, GB, LC, IR sequence. Only the HGI7000 family sets the LC and IR orders;
+                // the HG371 decoders leave them 0.
                 if (hp_ordem == 1) geraTextoMedidasHP();
                 if (gb_ordem == 1) geraTextoMedidasGB();
                 if (lc_ordem == 1) geraTextoMedidasLC();
@@ -793,19 +911,27 @@ namespace SELRALIO
             line += "\'" + hora.ToString() + ":" + minuto.ToString() + ":" + segundo.ToString() + ";";
             
             cabecalho += "Equipamento;Descricao;Identificacao;Data;Hora;";
-           // Only orders 1 to 3 are exported, and IR is never written to the CSV. Blocks outside
-           // this range add no columns.
-           if (hp_ordem == 1) geraCSVMedidasHP(ref line, ref cabecalho); 
+           // Blocks are exported in their order, from 1 to 4, like geraTexto. Blocks outside this
+           // range add no columns.
+           if (hp_ordem == 1) geraCSVMedidasHP(ref line, ref cabecalho);
            if (gb_ordem == 1) geraCSVMedidasGB(ref line, ref cabecalho);
            if (lc_ordem == 1) geraCSVMedidasLC(ref line, ref cabecalho);
+           if (ir_ordem == 1) geraCSVMedidasIR(ref line, ref cabecalho);
 
            if (hp_ordem == 2) geraCSVMedidasHP(ref line, ref cabecalho);
            if (gb_ordem == 2) geraCSVMedidasGB(ref line, ref cabecalho);
            if (lc_ordem == 2) geraCSVMedidasLC(ref line, ref cabecalho);
+           if (ir_ordem == 2) geraCSVMedidasIR(ref line, ref cabecalho);
 
            if (hp_ordem == 3) geraCSVMedidasHP(ref line, ref cabecalho);
            if (gb_ordem == 3) geraCSVMedidasGB(ref line, ref cabecalho);
            if (lc_ordem == 3) geraCSVMedidasLC(ref line, ref cabecalho);
+           if (ir_ordem == 3) geraCSVMedidasIR(ref line, ref cabecalho);
+
+           if (hp_ordem == 4) geraCSVMedidasHP(ref line, ref cabecalho);
+           if (gb_ordem == 4) geraCSVMedidasGB(ref line, ref cabecalho);
+           if (lc_ordem == 4) geraCSVMedidasLC(ref line, ref cabecalho);
+           if (ir_ordem == 4) geraCSVMedidasIR(ref line, ref cabecalho);
 
            // TF goes last, after the ordered blocks.
            if (tf_habilitado) geraCSVMedidaTF(ref line, ref cabecalho);
