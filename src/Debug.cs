@@ -40,14 +40,15 @@ namespace SELRALIO
                 }
                 catch (Exception e)
                 {
-
+                    if (bytesRecebidosSR != null) bytesRecebidosSR.Close();
                 }
             }
         }
 
         public static void fecharLog()
         {
-            logSR.Close();
+            // logSR stays null when the log could not be opened.
+            if (logSR != null) logSR.Close();
 
             // Mirrors abrirLog: these writers exist only when the flag is set.
             if (escreveBytesRecebidos)

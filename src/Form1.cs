@@ -17,7 +17,7 @@ namespace SELRALIO
         // Gerenciadores
         public SerialPort mySerialPort;
         private System.Threading.Thread threadSerial;
-        private bool serialConectada = false;
+        private volatile bool serialConectada = false;
         private bool serialLendo = false;
 
         public USBLib usb;
@@ -91,9 +91,10 @@ namespace SELRALIO
 
         private void carregaConfig()
         {
+            StreamReader r = null;
             try
             {
-                StreamReader r = new StreamReader("cfg");
+                r = new StreamReader("cfg");
                 SerialComboBox.SelectedIndex = int.Parse(r.ReadLine());
                 EquipComboBox.SelectedIndex = int.Parse(r.ReadLine());
                 ArmazenamentoComboBox.SelectedIndex = int.Parse(r.ReadLine());
@@ -102,6 +103,7 @@ namespace SELRALIO
             }
             catch (Exception)
             {
+                if (r != null) r.Close();
                 SerialComboBox.SelectedIndex = 0;
                 ArmazenamentoComboBox.SelectedIndex = 0;
                 EquipComboBox.SelectedIndex = 0;
@@ -134,7 +136,15 @@ namespace SELRALIO
             mySerialPort.Handshake = Handshake.None;
 
             // Abre a porta serial
-            mySerialPort.Open();
+            try
+            {
+                mySerialPort.Open();
+            }
+            catch (Exception)
+            {
+                System.Windows.Forms.MessageBox.Show("Erro ao abrir a porta serial " + nome);
+                return;
+            }
 
 
             // Atualiza os menus
@@ -156,6 +166,10 @@ namespace SELRALIO
         {
             // Conecta a USB - Procura pelo dispositivo
             usb.conectar();
+
+            // Atualiza os menus
+            conectarMenuItem.Enabled = false;
+            desconectarMenuItem.Enabled = true;
 
             if (usb.dispositivoConectado)
             {
@@ -184,10 +198,10 @@ namespace SELRALIO
 
         private void desconectarSerial()
         {
-            // Aguarda a thread encerrar o while
-            while (serialLendo == true) { }
-
+            // Encerra o while da thread e aguarda a thread terminar antes de fechar a porta
             serialConectada = false;
+            while (threadSerial.IsAlive) Application.DoEvents();
+
             mySerialPort.Close();
 
             mySerialPort.PortName = " ";
@@ -204,6 +218,9 @@ namespace SELRALIO
             usb.desconectar();
 
             while (usb._transferInProgress == true) { }
+
+            conectarMenuItem.Enabled = true;
+            desconectarMenuItem.Enabled = false;
 
             statusBarEscreve("Desconectado");
         }
@@ -256,8 +273,8 @@ namespace SELRALIO
                     {
                         if (stopwatch.ElapsedMilliseconds > 10000)
                         {
-                            stopwatch.Reset();
                             Debug.escreverLog("USB - Timeout excedido - ElapsedMilliseconds = " + stopwatch.ElapsedMilliseconds.ToString() + " - bytesLidos = " + bytesLidos.ToString());
+                            stopwatch.Reset();
                             ShowMessageBoxNonBlock("Pacote corrompido", "Erro");
                             posBufferRecebido = 0;
                         }
@@ -479,6 +496,8 @@ namespace SELRALIO
                             posBufferRecebido -= 83;
                         else 
                             posBufferRecebido -= 192;
+                        // Leva os bytes que sobraram para o início do buffer
+                        Array.Copy(bufferRecebido, serialConectada ? 83 : 192, bufferRecebido, 0, posBufferRecebido);
                         Debug.escreverLog("analisaBufferRecebido - Pacote recebido e processado - equipamento - " + equipamento.ToString());
 
                     }
@@ -581,9 +600,10 @@ namespace SELRALIO
         {
             int bytesLidos = 0;
             byte[] bufferTemp = new byte[1];
+            FileStream F = null;
             try
             {
-                FileStream F = new FileStream("entran.dat", FileMode.Open);
+                F = new FileStream("entran.dat", FileMode.Open);
 
                 while (F.Read(bufferTemp, 0, 1) > 0)
                 {
@@ -602,6 +622,7 @@ namespace SELRALIO
             }
             catch (Exception)
             {
+                if (F != null) F.Close();
                 System.Windows.Forms.MessageBox.Show("Erro ao ler o arquivo entran.dat");
             }
         }

@@ -236,9 +236,8 @@ namespace SELRALIO
             ponteiro += (HP_MEDIDAS_POR_ENSAIO_HG371 * 2);
             for (int i = 0; i < HP_MEDIDAS_POR_ENSAIO_HG371; i++)
             {
-                // No failure reason is assigned here, so hp/gb *_motivo keep whatever a previous
-                // decode on this instance left, or null.
                 hp_medidas_resultado[i] = ((buffer[ponteiro + i]) == 1);
+                hp_medidas_resultado_motivo[i] = "I>Imax";
             }
 
             ponteiro += (HP_MEDIDAS_POR_ENSAIO_HG371);
@@ -263,7 +262,7 @@ namespace SELRALIO
             for (int i = 0; i < GB_MEDIDAS_POR_ENSAIO_HG371; i++)
             {
                 gb_medidas_resultado[i] = ((buffer[ponteiro + i]) == 1);
-
+                gb_medidas_resultado_motivo[i] = "R>Rmax";
             }
             ponteiro += GB_MEDIDAS_POR_ENSAIO_HG371;
 
@@ -680,13 +679,14 @@ namespace SELRALIO
 
                 if (arquivoNome != "")
                 {
-                    // Close is skipped if an exception occurs first. The catch shows the same file
-                    // message for any failure, including ones that are not file-related.
+                    // If an exception occurs first, the catch closes the file. The catch shows the same
+                    // file message for any failure, including ones that are not file-related.
                     pai.arquivo.Close();
                 }
             }
             catch
             {
+                if (arquivoNome != "") try { pai.arquivo.Close(); } catch { }
                 MessageBox.Show("Erro na abertura do arquivo: resultados/" + arquivoNome);
             }
         }

@@ -75,7 +75,8 @@ namespace SELRALIO.Testes
 
         ToolStripMenuItem Menu(int i) { return (ToolStripMenuItem)form.MainMenuStrip.Items[i]; }
         ToolStripComboBox Combo(int i) { return (ToolStripComboBox)Menu(i).DropDownItems[0]; }
-        void Clica(int menu, string item) { Menu(menu).DropDownItems.Cast<ToolStripItem>().First(x => x.Text == item).PerformClick(); }
+        ToolStripItem Item(int menu, string item) { return Menu(menu).DropDownItems.Cast<ToolStripItem>().First(x => x.Text == item); }
+        void Clica(int menu, string item) { Item(menu, item).PerformClick(); }
         string Janela() { return form.Controls.OfType<RichTextBox>().Single().Text; }
         string Status() { return form.Controls.OfType<StatusStrip>().Single().Items[0].Text; }
         string Resultados() { return File.Exists("resultados/resultados.txt") ? File.ReadAllText("resultados/resultados.txt") : ""; }
@@ -165,6 +166,16 @@ namespace SELRALIO.Testes
             File.Delete("cfg");
             Abre();
             Assert.Equal(new[] { 0, 0, 0 }, new[] { Combo(1).SelectedIndex, Combo(3).SelectedIndex, Combo(2).SelectedIndex });
+            Clica(0, "Sair");
+
+            // Sem o log o programa avisa e ainda fecha, como numa execução nova
+            File.Delete("log");
+            Directory.CreateDirectory("log");
+            typeof(Form1).Assembly.GetType("SELRALIO.Debug").GetField("logSR", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Abre();
+            Clica(0, "Sair");
+            Assert.True(form.IsDisposed);
+            Assert.Equal(new[] { "O arquivo de log não pode ser aberto." }, mensagens);
         }
 
         [Fact]
@@ -265,6 +276,7 @@ namespace SELRALIO.Testes
             Aguarda(() => Status() == "Porta USB aberta - Equipamento não detectado");
             File.WriteAllBytes(dispositivo, new byte[0]);
             Aguarda(() => Status() == "Porta USB aberta - Equipamento detectado");
+            Assert.False(Item(1, "Conectar").Enabled);
 
             using (FileStream usb = new FileStream(dispositivo, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
                 usb.Write(V104(), 0, 128);
@@ -272,6 +284,7 @@ namespace SELRALIO.Testes
 
             Clica(1, "Desconectar");
             Assert.Equal("Desconectado", Status());
+            Assert.True(Item(1, "Conectar").Enabled);
             Thread leitura = (Thread)typeof(Form1).GetField("threadUSB", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
             Assert.True(leitura.Join(5000));
         }
@@ -292,10 +305,25 @@ namespace SELRALIO.Testes
         public void RecebePelaSerial()
         {
             Socat();
-            Abre("1", "0", "0");
+            // COM2 não existe: o programa avisa e guarda a escolha
+            Abre("2", "0", "0");
+            Assert.Equal(2, Combo(1).SelectedIndex);
+            Clica(1, "Conectar");
+            Assert.Equal(new[] { "Erro ao abrir a porta serial COM2", "Erro ao abrir a porta serial COM2" }, mensagens);
+
+            Combo(1).SelectedIndex = 1;
+            Clica(1, "Conectar");
             Assert.Equal("Porta serial aberta: COM1", Status());
             Envia(V104());
             Aguarda(() => Resultados().Contains("Resultado final: Aprovado") && Janela().Contains("Resultado final: Aprovado"));
+
+            // HG371 antigo: 83 bytes por registro, o seguinte pode chegar na mesma leitura
+            Combo(3).SelectedIndex = 6;
+            byte[] segundo = HG371(83, "37", 2, 10, 33, false, "ID-2");
+            Envia(HG371(83, "37", 2, 10, 33, false, "ID-1").Concat(segundo.Take(20)).ToArray());
+            Aguarda(() => Resultados().Contains("ID-1"));
+            Envia(segundo.Skip(20).ToArray());
+            Aguarda(() => Resultados().Contains("ID-2"));
             Clica(1, "Desconectar");
             Assert.Equal("Desconectado", Status());
         }
