@@ -686,7 +686,16 @@ namespace SELRALIO
             }
             catch
             {
-                if (arquivoNome != "") try { pai.arquivo.Close(); } catch { }
+                if (arquivoNome != "")
+                {
+                    try
+                    {
+                        pai.arquivo.Close();
+                    }
+                    catch
+                    {
+                    }
+                }
                 MessageBox.Show("Erro na abertura do arquivo: resultados/" + arquivoNome);
             }
         }
