@@ -60,8 +60,7 @@ namespace SELRALIO
 
         public static void escreverLog(String linha)
         {
-            DateTime data = new DateTime();
-            data = Convert.ToDateTime(DateTime.Now);
+            DateTime data = DateTime.Now;
 
             try
             {
@@ -78,7 +77,7 @@ namespace SELRALIO
 
         public static void escreverBytes(byte[] bufferRecebido, int index, int num)
         {
-            DateTime data = new DateTime();
+            DateTime data;
             if (!escreveBytesRecebidos) return;
             bytesRecebidos2BR.Write(bufferRecebido, index, num);
             try
@@ -86,7 +85,7 @@ namespace SELRALIO
                 Int16 val;
                 for (var x = 0; x < num; x++)
                 {
-                    data = Convert.ToDateTime(DateTime.Now);
+                    data = DateTime.Now;
                     val = bufferRecebido[index + x];
                     // One line per byte: hex, three-digit decimal, then the ASCII character, e.g.
                     // 65 gives "0x41 065 'A'"; ASCII decoding shows bytes above 127 as '?'.

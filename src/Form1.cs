@@ -5,7 +5,6 @@ using System.Data;
 using System.IO;
 using System.Diagnostics;
 using System.Management;
-using System.Text;
 using System.Windows.Forms;
 using USB;
 using System.Threading;
@@ -635,9 +634,9 @@ namespace SELRALIO
             l_thread.Start();
         }
 
-        private void MessageBoxNonBlock(object text, object caption)
+        private void MessageBoxNonBlock(string text, string caption)
         {
-            System.Windows.Forms.MessageBox.Show((string)text, (string)caption);
+            System.Windows.Forms.MessageBox.Show(text, caption);
         }
     }
 }

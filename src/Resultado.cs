@@ -268,7 +268,7 @@ namespace SELRALIO
 
             // TF block, in order: enabled flag (1 byte), voltage (2), current (2), apparent power
             // (2), active power (2), power factor (1), result (1). That is 11 bytes in total.
-            tf_habilitado = ((byte)buffer[ponteiro++] == 1);
+            tf_habilitado = (buffer[ponteiro++] == 1);
             // tf_v is the sum of two bytes, so it ranges from 0 to 65535.
             tf_v = buffer[ponteiro++];
             tf_v += (UInt16)(buffer[ponteiro++] << 8);
@@ -358,7 +358,7 @@ namespace SELRALIO
             }
             for (int i = 0; i < GB_MEDIDAS_POR_ENSAIO_HG371; i++)
             {
-                gb_medidas_resultado[i] = ((byte)buffer[ponteiro++] == 1);
+                gb_medidas_resultado[i] = (buffer[ponteiro++] == 1);
                 gb_medidas_resultado_motivo[i] = "R>Rmax";               
             }
             tf_habilitado = (buffer[ponteiro++] == 1);
@@ -445,7 +445,7 @@ namespace SELRALIO
             }
             for (int i = 0; i < GB_MEDIDAS_POR_ENSAIO_HG371; i++)
             {
-                gb_medidas_resultado[i] = ((byte)buffer[ponteiro++] == 1);
+                gb_medidas_resultado[i] = (buffer[ponteiro++] == 1);
                 gb_medidas_resultado_motivo[i] = "R>Rmax";
             }
             extraiDeBufferTF(buffer, ponteiro);
