@@ -317,7 +317,7 @@ namespace SELRALIO
                 equipamento = EquipComboBox.SelectedIndex;
             });
             // HG-371 cada pacote tem 128 bytes
-            if (equipamento == 0 )
+            if (equipamento == (int)listaEquipamentos.HG371)
             {
 
                 // Verifica se o HG assinalou o fim de uma transmissão
@@ -366,7 +366,7 @@ namespace SELRALIO
                 }
             }
             // HG-7000, HP-7100, LCT-7300, GBT-7200 cada pacote tem 512bytes
-            if (equipamento == 1 || equipamento == 2 || equipamento == 3 || equipamento == 4)
+            if (equipamento == (int)listaEquipamentos.PRIVARIA7000_Avulso || equipamento == (int)listaEquipamentos.HP7100_Avulso || equipamento == (int)listaEquipamentos.GBT7200_Avulso || equipamento == (int)listaEquipamentos.LCT7300_Avulso)
             {
 
                 // Verifica se o HGI7000, HP-7100, LCT-7300, GBT-7200 assinalou o fim de uma transmissão
@@ -414,7 +414,7 @@ namespace SELRALIO
 
 
             // HG-371 versão 0.08 - 0.11 cada pacote tem 94 bytes
-            if (equipamento == 5)
+            if (equipamento == (int)listaEquipamentos.HG371_Leitura)
             {
                 if (posBufferRecebido >= 94)
                 {
@@ -460,7 +460,7 @@ namespace SELRALIO
 
 
             // HG-371 versão antiga cada pacote tem 83 (SERIAL) e 192 (USB) bytes
-            if (equipamento == 6)
+            if (equipamento == (int)listaEquipamentos.HG371_Download)
             {
 
                 // Verifica se o HG assinalou o fim de uma transmissão
