@@ -462,9 +462,10 @@ namespace SELRALIO
             // HG-371 versão antiga cada pacote tem 83 (SERIAL) e 192 (USB) bytes
             if (equipamento == (int)listaEquipamentos.HG371_Download)
             {
+                int tamanhoPacote = serialConectada ? 83 : 192;
 
                 // Verifica se o HG assinalou o fim de uma transmissão
-                if (posBufferRecebido >= (serialConectada ? 83 : 192))
+                if (posBufferRecebido >= tamanhoPacote)
                 {
                     stopwatch.Reset();
 
@@ -491,12 +492,9 @@ namespace SELRALIO
                         if (armazenamento == 1)
                             HG371.geraCSV();
 
-                        if (serialConectada)
-                            posBufferRecebido -= 83;
-                        else 
-                            posBufferRecebido -= 192;
+                        posBufferRecebido -= tamanhoPacote;
                         // Leva os bytes que sobraram para o início do buffer
-                        Array.Copy(bufferRecebido, serialConectada ? 83 : 192, bufferRecebido, 0, posBufferRecebido);
+                        Array.Copy(bufferRecebido, tamanhoPacote, bufferRecebido, 0, posBufferRecebido);
                         Debug.escreverLog("analisaBufferRecebido - Pacote recebido e processado - equipamento - " + equipamento.ToString());
 
                     }

@@ -679,8 +679,8 @@ namespace SELRALIO
 
                 if (arquivoNome != "")
                 {
-                    // If an exception occurs first, the catch closes the file. The catch shows the same
-                    // file message for any failure, including ones that are not file-related.
+                    // If an exception occurs first, the catch closes the file. The catch shows the
+                    // same file message for any failure, including ones that are not file-related.
                     pai.arquivo.Close();
                 }
             }
